@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace RoomCalibration
+{
+    public partial class App : Application
+    {
+    }
+}
