@@ -46,6 +46,7 @@ namespace RoomCalibration
 
     // To be able to transfer function pointers to C++
     // Overall signature has to be declared as deletegte
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     delegate void UnmFunctionCall();
     delegate void FunctionCall();
     delegate void SetTextCall(string text);

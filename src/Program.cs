@@ -16,6 +16,7 @@ namespace RoomCalibration
         MainWindow roomcalib;
 
         UnmFunctionCall showme;
+        UnmFunctionCall showroom;
 
         double aspect;
 
@@ -36,8 +37,9 @@ namespace RoomCalibration
 
             GlobalAccessPointers.KeySetCallback = SetText;
             showme = ShowSettings;
+            showroom = ShowRoomSetup;
 
-            GlobalAccessPointers.AttachControls(showme, null);
+            GlobalAccessPointers.AttachControls(showme, showroom);
 
             mp.slRes.Value = 1.0f;
 
@@ -167,6 +169,15 @@ namespace RoomCalibration
                 pp.AnythingTouched = false;
                 *GlobalAccessPointers.settingPointers.platform_setting &= 0b1111111111;
 
+            });
+        }
+
+        public void ShowRoomSetup()
+        {
+            mp.tbArtbody.Dispatcher.Invoke(() =>
+            {
+                roomcalib = new MainWindow();
+                roomcalib.Show();
             });
         }
 
