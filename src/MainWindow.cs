@@ -144,7 +144,6 @@ namespace RoomCalibration
                         calr_points.Add((float)x);
                         calr_points.Add((float)y);
 
-                        modelgroup.Children.Add(points[points.Count - 1]);
                         label.Content = "Go to " + ((int)(startButton.Tag)) + ". corner and press 'Next' button.";
                         startButton.Tag = ((int)(startButton.Tag)) + 1;
                     }
@@ -154,7 +153,6 @@ namespace RoomCalibration
                         points.Add(newPoint());
                         setColor(points[points.Count - 1], Brushes.Blue);
                         movePoint(points[points.Count - 1], new Vector3D(x, y, 0));
-                        modelgroup.Children.Add(points[points.Count - 1]);
                         label.Content = "Calibration complete. Press 'Restart' button to repeat or close the window.";
                         startButton.Content = "Restart";
                         startButton.Tag = 0;

@@ -146,6 +146,8 @@ namespace RoomCalibration
                     mp.cmbLighthouse.Items.Clear();
                     for (int i = 0; i < available.Length; i++)
                     {
+                        mp.cmbLighthouse.Items.Add(available[i]);
+
                         pp.cmbPlatform.Items.Add(available[i]);
                         if ((*GlobalAccessPointers.settingPointers.platform_setting & 0xFF) == available[i])
                         {
@@ -157,8 +159,6 @@ namespace RoomCalibration
                         {
                             pp.cmbHead.SelectedIndex = i;
                         }
-
-                        mp.cmbLighthouse.Items.Add(available[i]);
                     }
                 }
 
@@ -256,7 +256,7 @@ namespace RoomCalibration
                     // then handle this:
 
                     lastpart = " ";
-                    lastpart = parts[3].Substring(parts[3].IndexOf(":") + 1);
+                    lastpart += parts[3].Substring(parts[3].IndexOf(":") + 1);
                     parts[3] = parts[3].Substring(0, parts[3].IndexOf(":"));
                 }
 
