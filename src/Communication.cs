@@ -51,6 +51,11 @@ namespace RoomCalibration
 
 		public static void CloseComm()
 		{
+			if (pipe == null || !pipe.IsConnected)
+			{
+				return;
+			}
+
 			byte[] buffer = new byte[2];
 			buffer[0] = (byte)'3';
 			buffer[1] = (byte)'\0';

@@ -44,6 +44,7 @@ namespace RoomCalibration
             else
             {
                 label.Content = "Error in room setup app. Close dialog and try again.";
+                startButton.IsEnabled = false;
             }
         }
 
