@@ -58,7 +58,7 @@ namespace RoomCalibration
             }
         }
 
-        private void xTextChanged(object sender, TextChangedEventArgs e)
+        private void tbOptitrackID_TextChanged(object sender, TextChangedEventArgs e)
         {
             TextBox tb = ((TextBox)sender);
             if (tb.Tag == null) tb.Tag = 0;
