@@ -6,7 +6,7 @@ namespace RoomCalibration
 {
     public class AppLoader
     {
-        public static void ReinitShit(Object Ass)
+        public static void ReinitShit(Object address)
         {
             // use current file to access exe-file specific informations, also helps to get
             // around (the obviously existing) shortcomings of the WPF framework during init process
@@ -19,7 +19,7 @@ namespace RoomCalibration
                 .SetValue(null, a, null);
 
             // forward adress of shared memory location (as computed by managedPluginAdapter)
-            Communication.SettingPtrAddress = (ulong)Ass;
+            Communication.SettingPtrAddress = (ulong)address;
 
             GlobalAccessPointers.Init();
         }
