@@ -66,7 +66,6 @@ namespace RoomCalibration
         unsafe public static void Init()
         {
             // obtain settingspointers first!
-            settingPointers = new SettingPointers();
             settingPointers = (SettingPointers)Marshal.PtrToStructure((IntPtr)Communication.SettingPtrAddress, typeof(SettingPointers));
 
             SaveSettings = Marshal.GetDelegateForFunctionPointer<FunctionCall>((IntPtr)settingPointers.SaveSettings);
@@ -113,7 +112,7 @@ namespace RoomCalibration
 
         unsafe public static void AutoIpdKeySet()
         {
-            KeySetCallback((readBytes((byte*)(*((nint*)settingPointers.autoipdkey)))));
+            KeySetCallback(readBytes((byte*)*(nint*)settingPointers.autoipdkey));
         }
 
         unsafe public static void AttachControls(UnmFunctionCall showSettings, UnmFunctionCall showRoomSetup)
@@ -164,11 +163,11 @@ namespace RoomCalibration
         {
             ids = null;
 
-            if (((nint)settingPointers.available_trackers) != 0)
+            if (settingPointers.available_trackers != null)
             {
                 RefreshTrackers();
 
-                ids = new int[(int)*settingPointers.available_trackers];
+                ids = new int[*settingPointers.available_trackers];
 
                 for (int i = 0; i < ids.Length; i++)
                 {
@@ -187,9 +186,9 @@ namespace RoomCalibration
         {
             ids = null;
 
-            if (((nint)settingPointers.available_trackers) != 0)
+            if (settingPointers.available_trackers != null)
             {
-                ids = new int[(int)*settingPointers.available_trackers];
+                ids = new int[*settingPointers.available_trackers];
 
                 for (int i = 0; i < ids.Length; i++)
                 {
