@@ -1,6 +1,4 @@
 using System;
-using System.Dynamic;
-using System.Windows.Threading;
 using System.Runtime.InteropServices;
 
 namespace RoomCalibration

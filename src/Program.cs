@@ -1,13 +1,6 @@
 using System;
-using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
-using System.Windows.Media.Media3D;
-using System.Windows.Controls;
-using System.Windows.Threading;
-using System.Windows.Navigation;
-using System.Dynamic;
-using System.Security.Permissions;
 
 namespace RoomCalibration
 {
