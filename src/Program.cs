@@ -283,7 +283,7 @@ namespace RoomCalibration
                     }
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // as our parsing operations try to convert from string to numbers
                 // these might FAIL in the case of this also failing we have an invalid
